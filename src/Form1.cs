@@ -24,9 +24,8 @@ namespace MailCall
 			public myTreeNode( string fp)
 			{ 
 				this.FilePath=fp;
-				// Text keeps the leading backslash, since Substring starts at LastIndexOf rather
-				// than one past it.
-				this.Text=fp.Substring(fp.LastIndexOf("\\"));
+				// Text is what follows the last '\' or '/' of the path.
+				this.Text=fp.Substring(fp.LastIndexOfAny(new char[] {'\\', '/'}) + 1);
 			}
 		}
 
@@ -331,8 +330,9 @@ namespace MailCall
 		#region GUI Functions
 		private void treeView1_AfterSelect_1(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
-			// Uses the node's index among its siblings, so it matches the arrays only for mailbox
-			// nodes under "Mail Boxes"; the root node itself has index 0 too.
+			// A mailbox node's index among its siblings is its place in the arrays; the root
+			// node "Mail Boxes" is no mailbox.
+			if(treeView1.SelectedNode.Parent == null) return;
 			int counter =  (int) treeView1.SelectedNode.Index ;
 			label1.Text = "Messages in MailBox - " + myOldArray[counter].ToString() ;
 			cellAddress.Text = phoneArray[counter];
@@ -365,7 +365,7 @@ namespace MailCall
 		#region Core Functions
 		/// <summary>
 		/// Failures other than HttpException leave this method uncaught, and the "Message Sent"
-		/// line is appended even after a caught failure.
+		/// line is appended only when the send returned.
 		/// </summary>
 		private void sendEmail(int ID)
 		{
@@ -379,14 +379,13 @@ namespace MailCall
 			{
 				SmtpMail.SmtpServer = server.Text;
 				SmtpMail.Send(Message);
+				diagnostics.Text += "Message Sent to: " + phoneArray[ID].ToString() + "\n";  // diagnostic feedback
 			}
 			catch (System.Web.HttpException error)  
 			{
 				diagnostics.Text = error.Message + "\n";
 				diagnostics.Text = error.ToString() + "\n";
 			}
-			 
-			diagnostics.Text += "Message Sent to: " + phoneArray[ID].ToString() + "\n";  // diagnostic feedback
 		}
 
 		public void OnTimer(Object source, ElapsedEventArgs e)
