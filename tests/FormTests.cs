@@ -57,11 +57,11 @@ namespace MailCall.Tests
 
 		// Points the form at the MailRoot with alice's address applied, and stops the form's own timer
 		// so that the test drives OnTimer; the countdown ends on the second call.
-		private void Monitor(string server)
+		private void Monitor()
 		{
 			Find("path").Text = root;
 			Apply("alice", "5550001@sms.test");
-			Find("server").Text = server;
+			Find("server").Text = "127.0.0.1";
 			Find("seconds").Text = "1";
 			Click("start");
 			Click("start");
@@ -136,7 +136,7 @@ namespace MailCall.Tests
 			Process smtp = StartSmtp(maildir);
 			try
 			{
-				Monitor("127.0.0.1");
+				Monitor();
 				Apply("carol", "5550003@sms.test");
 				Find("from").Text = "alerts@mailcall.test";
 				Find("subject").Text = "New mail";
@@ -167,7 +167,7 @@ namespace MailCall.Tests
 		[Fact]
 		public void FailedSendShowsTheErrorAndNotSent()
 		{
-			Monitor("127.0.0.1");
+			Monitor();
 			AddMessages("alice", 1);
 			form.OnTimer(null, null);
 			form.OnTimer(null, null);
