@@ -73,6 +73,7 @@ namespace MailCall
 				{
 					components.Dispose();
 				}
+				timerClock.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -331,8 +332,8 @@ namespace MailCall
 		private void treeView1_AfterSelect_1(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
 			// A mailbox node's index among its siblings is its place in the arrays; the root
-			// node "Mail Boxes" is no mailbox.
-			if(treeView1.SelectedNode.Parent == null) return;
+			// node "Mail Boxes" is no mailbox, nor is "No Mailboxes Found" (phoneArray null).
+			if(treeView1.SelectedNode.Parent == null || phoneArray == null) return;
 			int counter =  (int) treeView1.SelectedNode.Index ;
 			label1.Text = "Messages in MailBox - " + myOldArray[counter].ToString() ;
 			cellAddress.Text = phoneArray[counter];
@@ -340,7 +341,8 @@ namespace MailCall
 		private void cellUpdate_Click(object sender, System.EventArgs e)
 		{
 			// phoneArray is rebuilt empty whenever the path changes, so addresses set here are
-			// lost on a path change.
+			// lost on a path change. Only a selected mailbox node takes an address.
+			if(treeView1.SelectedNode == null || treeView1.SelectedNode.Parent == null || phoneArray == null) return;
 			phoneArray[treeView1.SelectedNode.Index] = cellAddress.Text ;  // alters cellphone address
 		}
 		private void start_Click(object sender, System.EventArgs e)
@@ -353,23 +355,21 @@ namespace MailCall
 			}
 			else
 			{
+				// The timer starts only when the seconds box holds a number.
+				if(!Int32.TryParse(seconds.Text, out clockTime)) return;
 				start.Text = "Stop Timer";
 				timerClock.Enabled = true;
-				// Convert.ToInt32 throws on non-numeric text in the seconds box, and the timer is
-				// already enabled by then.
-				clockTime = Convert.ToInt32(seconds.Text); 
 			}			 
 		}
 		#endregion
 
 		#region Core Functions
 		/// <summary>
-		/// Failures other than HttpException leave this method uncaught, and the "Message Sent"
-		/// line is appended only when the send returned.
+		/// Failures other than HttpException leave this method uncaught; the "Message Sent"
+		/// line is appended, the send counted and true returned only when the send returned.
 		/// </summary>
-		private void sendEmail(int ID)
+		private bool sendEmail(int ID)
 		{
-			totalSent ++;
 			MailMessage Message = new MailMessage();
 			Message.To = phoneArray[ID] ;  
 			Message.From = from.Text;
@@ -379,26 +379,34 @@ namespace MailCall
 			{
 				SmtpMail.SmtpServer = server.Text;
 				SmtpMail.Send(Message);
+				totalSent ++;
 				diagnostics.Text += "Message Sent to: " + phoneArray[ID].ToString() + "\n";  // diagnostic feedback
+				return true;
 			}
 			catch (System.Web.HttpException error)  
 			{
 				diagnostics.Text = error.Message + "\n";
 				diagnostics.Text = error.ToString() + "\n";
 			}
+			return false;
 		}
 
 		public void OnTimer(Object source, ElapsedEventArgs e)
 		{
-			// Runs on a System.Timers.Timer thread pool thread, not the UI thread, so every label
-			// and text box read or written here is touched off the UI thread.
-			string[] directoryArray = System.IO.Directory.GetDirectories(path.Text);
+			// The timer ticks on a thread pool thread; the tick is handed to the UI thread, which
+			// owns every label and text box read or written here.
+			if(InvokeRequired)
+			{
+				Invoke(new ElapsedEventHandler(OnTimer), new object[] {source, e});
+				return;
+			}
+			string[] directoryArray = System.IO.Directory.Exists(path.Text) ? System.IO.Directory.GetDirectories(path.Text) : new string[0];
 			int counter = 0;
 		
 			// clockTime counts down once per one-second tick; the folder scan runs only when it
-			// reaches zero and then reloads from the seconds box. With "10", a scan happens every
-			// 10 ticks.
-			if(clockTime == 0)
+			// reaches zero (or below, for a seconds box of zero or less) and then reloads from the
+			// seconds box. With "10", a scan happens every 10 ticks.
+			if(clockTime <= 0)
 			{
 				diagnostics.Text = "";
 				label1.Text = "Total Notifications Sent: " + totalSent + "\n";
@@ -407,17 +415,22 @@ namespace MailCall
 				{
 					// Index counter assumes GetDirectories returns the same folders in the same
 					// order as when fixList or path_TextChanged sized the arrays; a mailbox folder
-					// added since then pushes counter past the array end.
-					if(phoneArray[counter] != null)
-						if( myOldArray[counter]  != System.IO.Directory.GetFiles(dir).Length && System.IO.Directory.GetFiles(dir).Length > 2)
+					// added since then, past the array end or with no list at all, is skipped.
+					if(phoneArray != null && counter < phoneArray.Length && phoneArray[counter] != null)
+						if( myOldArray[counter]  < System.IO.Directory.GetFiles(dir).Length && System.IO.Directory.GetFiles(dir).Length > 2)
 						{
-							sendEmail(counter);
-							// Records the new count only after a send, so the same count does not
-							// notify again on the next pass.
-							myOldArray[counter]  = System.IO.Directory.GetFiles(dir).Length;
+							// Records the new count only after a sent notification, so the same
+							// count does not notify again on the next pass and a failed send is
+							// tried again.
+							if(sendEmail(counter))
+								myOldArray[counter]  = System.IO.Directory.GetFiles(dir).Length;
 						}
 						else
+						{
 							diagnostics.Text += "HELLO";
+							// Messages read or deleted lower the count, so the next new message notifies.
+							myOldArray[counter] = Math.Min(myOldArray[counter], System.IO.Directory.GetFiles(dir).Length);
+						}
 					counter ++;
 				}
 				clockTime = Convert.ToInt32(seconds.Text); 
@@ -488,7 +501,10 @@ namespace MailCall
 				}
 			}
 			else
+			{
+				phoneArray = null;  // the last path's mailboxes are no longer listed
 				treeView1.Nodes[0].Nodes.Add(new myTreeNode("\\No Mailboxes Found") );
+			}
 		}
 		public void InitializeTimer()
 		{

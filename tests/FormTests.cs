@@ -108,24 +108,63 @@ namespace MailCall.Tests
 			Assert.Equal("", Find("cellAddress").Text);
 			Select("alice");
 			Assert.Equal("5550001@sms.test", Find("cellAddress").Text);
+
+			// Apply stores nothing for the root or for no selection.
+			Tree.SelectedNode = Tree.Nodes[0];
+			Find("cellAddress").Text = "5550009@sms.test";
+			Click("cellUpdate");
+			Tree.SelectedNode = null;
+			Click("cellUpdate");
+			Select("bob");
+			Assert.Equal("", Find("cellAddress").Text);
+			Select("alice");
+			Assert.Equal("5550001@sms.test", Find("cellAddress").Text);
+
+			// "No Mailboxes Found" is no mailbox either, after a listed path too.
+			Find("path").Text = Path.Combine(root, "missing");
+			Find("cellAddress").Text = "x";
+			Tree.SelectedNode = Tree.Nodes[0].Nodes[0];
+			Click("cellUpdate");
+			Assert.Equal("x", Find("cellAddress").Text);
 		}
 
 		[Fact]
 		public void StartButtonTogglesTheCountdown()
 		{
 			Find("path").Text = root;
+			Find("seconds").Text = "abc";
+			Click("start");
+			Assert.Equal("Start Monitoring", Find("start").Text);
+
+			// The ticks must reach the labels on this, the UI thread.
+			int uiThread = Thread.CurrentThread.ManagedThreadId, statusThread = uiThread;
+			Find("status").TextChanged += (s, a) => statusThread = Thread.CurrentThread.ManagedThreadId;
 			Find("seconds").Text = "3";
 			Click("start");
 			Assert.Equal("Stop Timer", Find("start").Text);
 			var watch = Stopwatch.StartNew();
 			while (Find("status").Text != "Checking in 2 seconds" && watch.ElapsedMilliseconds < 5000)
+			{
+				Application.DoEvents();
 				Thread.Sleep(50);
+			}
 			Click("start");
 			Assert.Equal("Start Timer", Find("start").Text);
 			Assert.Equal("Checking in 2 seconds", Find("status").Text);
+			Assert.Equal(uiThread, statusThread);
 
 			form.OnTimer(null, null);
 			Assert.Equal("Checking in 1 seconds", Find("status").Text);
+
+			// A missing path counts down too, and a mailbox folder added after the list was built
+			// does not stop the scan.
+			Find("path").Text = Path.Combine(root, "missing");
+			form.OnTimer(null, null);
+			Assert.Equal("Checking in 0 seconds", Find("status").Text);
+			Find("path").Text = root;
+			AddMessages("dave", 1);
+			form.OnTimer(null, null);
+			Assert.Equal("Checking in 2 seconds", Find("status").Text);
 		}
 
 		[Fact]
@@ -152,6 +191,16 @@ namespace MailCall.Tests
 				Assert.StartsWith("Total Notifications Sent: 1", Find("label1").Text);
 
 				string mail = File.ReadAllText(Directory.GetFiles(Path.Combine(maildir, "new")).Single());
+
+				// A message read or deleted is no new mail; the next one is.
+				File.Delete(Directory.GetFiles(Path.Combine(root, "P3_alice.mbx")).First());
+				form.OnTimer(null, null);
+				form.OnTimer(null, null);
+				Assert.Single(Directory.GetFiles(Path.Combine(maildir, "new")));
+				AddMessages("alice", 1);
+				form.OnTimer(null, null);
+				form.OnTimer(null, null);
+				Assert.Equal(2, Directory.GetFiles(Path.Combine(maildir, "new")).Length);
 				Assert.Contains("To: 5550001@sms.test", mail);
 				Assert.Contains("From: alerts@mailcall.test", mail);
 				Assert.Contains("Subject: New mail", mail);
