@@ -334,7 +334,7 @@ namespace MailCall
 			// A mailbox node's index among its siblings is its place in the arrays; the root
 			// node "Mail Boxes" is no mailbox, nor is "No Mailboxes Found" (phoneArray null).
 			if(treeView1.SelectedNode.Parent == null || phoneArray == null) return;
-			int counter =  (int) treeView1.SelectedNode.Index ;
+			int counter =  treeView1.SelectedNode.Index ;
 			label1.Text = "Messages in MailBox - " + myOldArray[counter].ToString() ;
 			cellAddress.Text = phoneArray[counter];
 		}
@@ -380,7 +380,7 @@ namespace MailCall
 				SmtpMail.SmtpServer = server.Text;
 				SmtpMail.Send(Message);
 				totalSent ++;
-				diagnostics.Text += "Message Sent to: " + phoneArray[ID].ToString() + "\n";  // diagnostic feedback
+				diagnostics.Text += "Message Sent to: " + phoneArray[ID] + "\n";  // diagnostic feedback
 				return true;
 			}
 			catch (System.Web.HttpException error)  
