@@ -410,7 +410,6 @@ namespace MailCall
 			{
 				diagnostics.Text = "";
 				label1.Text = "Total Notifications Sent: " + totalSent + "\n";
-				counter = 0;
 				foreach(string dir in directoryArray)
 				{
 					// Index counter assumes GetDirectories returns the same folders in the same
@@ -463,8 +462,7 @@ namespace MailCall
 
 				foreach(string dir in directoryArray)
 				{				
-					tempDir=dir;
-					tempDir=tempDir.Replace(".mbx","");
+					tempDir=dir.Replace(".mbx","");
 					tempDir=tempDir.Replace("P3_","");
 					treeView1.Nodes[0].Nodes.Add(new myTreeNode(tempDir + "    " +  System.IO.Directory.GetFiles(dir).Length) );
 					myOldArray[counter] = System.IO.Directory.GetFiles(dir).Length ;
@@ -492,8 +490,7 @@ namespace MailCall
 
 				foreach(string dir in directoryArray)
 				{				
-					tempDir=dir;
-					tempDir=tempDir.Replace(".mbx","");
+					tempDir=dir.Replace(".mbx","");
 					tempDir=tempDir.Replace("P3_","");
 					treeView1.Nodes[0].Nodes.Add(new myTreeNode(tempDir + "    " +  System.IO.Directory.GetFiles(dir).Length) );
 					myOldArray[counter] = System.IO.Directory.GetFiles(dir).Length ;
